@@ -1,0 +1,71 @@
+using UnityEngine;
+
+using UnityEngine.Networking;
+using UnityEngine.Events;
+
+
+/*An object which should be in all game levels. Spawns a client checker
+for each player, and quits when ready to spawn characters*/
+public class SpawnRemoteActions : NetworkBehaviour {
+    
+    [Tooltip("Local client view")]
+    [SerializeField]
+    private GameObject prefabLocalClient = null;
+
+    [SerializeField]
+    private UnityEvent OnAllLocalClientsSpawned = new UnityEvent();
+
+    private bool[] hasSpawnedHash;
+
+    void  Start () {
+		/*first spawn my client*/
+		GameObject click = Instantiate(prefabLocalClient);
+		NetworkIdentity identity = click.GetComponent<NetworkIdentity>();
+		identity.localPlayerAuthority = false;
+		NetworkServer.Spawn(click);
+		
+		/*Now spawn player clients*/
+		
+		
+		int numberPlayers = LobbyManager.l_singleton.lobbySlots.Length;
+		hasSpawnedHash = new bool[numberPlayers];
+		for(int i=0;i<numberPlayers;i++){
+			hasSpawnedHash[i] = false;
+		}
+		
+	}
+	
+	
+	void Update () {
+		if(isServer){
+			//check each lobbyslot that should be there isn't and they're ready
+			bool allSpawned = true;
+			int i = 0;
+			for( int numberPlayers = LobbyManager.l_singleton.lobbySlots.Length;i<numberPlayers;i++){
+				NetworkLobbyPlayer netLob = LobbyManager.l_singleton.lobbySlots[i];
+				if(netLob != null){
+				bool temp = hasSpawnedHash[i];
+					if(netLob.connectionToClient.isReady){
+						if(!temp){
+								GameObject click = Instantiate(prefabLocalClient);
+								NetworkServer.SpawnWithClientAuthority(click,netLob.connectionToClient);	
+								hasSpawnedHash[i] = true;
+						}
+					}else{
+						hasSpawnedHash[i] = false;
+						allSpawned = false;
+					}	
+				}else{
+					hasSpawnedHash[i] = true;
+				}
+					
+				}
+			
+			if(allSpawned){
+				OnAllLocalClientsSpawned.Invoke();
+				NetworkServer.Destroy(this.gameObject);
+			}	
+		}
+		
+	}
+}
