@@ -102,8 +102,21 @@ public class AIController : MonoBehaviour
         PathFind.removeAgent(this);
     }
     
+    /// <summary>
+    /// The next node on nodePath to move to; a node the agent stands on is passed over, and toPos
+    /// comes once none is left.
+    /// </summary>
     public Vector2 getMoveToPosFromPath()
     {
-        return Vector2.zero;
+        const float arriveDistance = 0.5f;
+        while (nodePath.Count > 0 && (nodePath[0] == null || Vector2.Distance(transform.position, nodePath[0].transform.position) < arriveDistance))
+        {
+            nodePath.RemoveAt(0);
+        }
+        if (nodePath.Count > 0)
+        {
+            return nodePath[0].transform.position;
+        }
+        return toPos;
     }
 }

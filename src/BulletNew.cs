@@ -32,7 +32,7 @@ public class BulletNew : MonoBehaviour
                 {
                     if (hasAuthority)
                     {
-                        Debug.Log("Damage");
+                        hit.collider.GetComponent<HealthNetworked>().Sv_reduceHealth(damage);
                     }
                 }
                 else

@@ -28,8 +28,7 @@ public class DebugSetPlayerColor : MonoBehaviour
             players[1].GetComponent<SpriteRenderer>().color = player2;
         }
 
-        // A fourth player leaves the third unpainted, since the check is exact equality.
-        if (players.Length == 3)
+        if (players.Length >= 3)
         {
             players[2].GetComponent<SpriteRenderer>().color = player3;
         }

@@ -84,9 +84,9 @@ public enum eSnapShot_int {
 	Shoot_DamageMask = 3,
 	Shoot_Seed = 4,
 	Inventory_ActiveSlotIndex = 5,
-	Inventory_Slot1_Ammo = 6,
-	Inventory_Slot2_Ammo = 7,
-	Inventory_Slot3_Ammo = 8,
-	Inventory_Slot4_Ammo = 9,
+	Inventory_Slot1_Bullet = 6,
+	Inventory_Slot2_Bullet = 7,
+	Inventory_Slot3_Bullet = 8,
+	Inventory_Slot4_Bullet = 9,
 	Custom_End = 10,
 }

@@ -86,25 +86,25 @@ public class NetSyncTableDebugUI : MonoBehaviour
     {
         singleton = this;
 
-        for (int i = 0; i < (int)eSnapShot_bool.count; ++i)
+        for (int i = 0; i < (int)eSnapShot_bool.Custom_End; ++i)
         {
             addEntry(boolSendTableTransform, sendTableColor);
             addEntry(boolReceiveTableTransform, receiveTableColor);
         }
 
-        for (int i = 0; i < (int)eSnapShot_float.count; ++i)
+        for (int i = 0; i < (int)eSnapShot_float.Custom_End; ++i)
         {
             addEntry(floatSendTableTransform, sendTableColor);
             addEntry(floatReceiveTableTransform, receiveTableColor);
         }
 
-        for (int i = 0; i < (int)eSnapShot_int.count; ++i)
+        for (int i = 0; i < (int)eSnapShot_int.Custom_End; ++i)
         {
             addEntry(intSendTableTransform, sendTableColor);
             addEntry(intReceiveTableTransform, receiveTableColor);
         }
 
-        for (int i = 0; i < (int)eSnapShot_gameObject.count; ++i)
+        for (int i = 0; i < (int)eSnapShot_gameObject.Custom_End; ++i)
         {
             addEntry(gameObjectSendTableTransform, sendTableColor);
             addEntry(gameObjectReceiveTableTransform, receiveTableColor);
@@ -150,7 +150,7 @@ public class NetSyncTableDebugUI : MonoBehaviour
                 intTableTransform.gameObject.SetActive(false);
                 gameObjectTableTransform.gameObject.SetActive(false);
 
-                for (int i = 0; i < (int)eSnapShot_bool.count; ++i)
+                for (int i = 0; i < (int)eSnapShot_bool.Custom_End; ++i)
                 {
                     string entryName = "";
                     boolNames.TryGetValue((eSnapShot_bool)i, out entryName);
@@ -171,7 +171,7 @@ public class NetSyncTableDebugUI : MonoBehaviour
                 intTableTransform.gameObject.SetActive(false);
                 gameObjectTableTransform.gameObject.SetActive(false);
 
-                for (int i = 0; i < (int)eSnapShot_float.count; ++i)
+                for (int i = 0; i < (int)eSnapShot_float.Custom_End; ++i)
                 {
                     string entryName = "";
                     floatNames.TryGetValue((eSnapShot_float)i, out entryName);
@@ -190,7 +190,7 @@ public class NetSyncTableDebugUI : MonoBehaviour
                 intTableTransform.gameObject.SetActive(true);
                 gameObjectTableTransform.gameObject.SetActive(false);
 
-                for (int i = 0; i < (int)eSnapShot_int.count; ++i)
+                for (int i = 0; i < (int)eSnapShot_int.Custom_End; ++i)
                 {
                     string entryName = "";
                     intNames.TryGetValue((eSnapShot_int)i, out entryName);
@@ -209,7 +209,7 @@ public class NetSyncTableDebugUI : MonoBehaviour
                 intTableTransform.gameObject.SetActive(false);
                 gameObjectTableTransform.gameObject.SetActive(true);
 
-                for (int i = 0; i < (int)eSnapShot_gameObject.count; ++i)
+                for (int i = 0; i < (int)eSnapShot_gameObject.Custom_End; ++i)
                 {
                     string entryName = "";
                     gameObjectNames.TryGetValue((eSnapShot_gameObject)i, out entryName);

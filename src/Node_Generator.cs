@@ -72,8 +72,8 @@ public class Node_Generator : MonoBehaviour
         // acos(r / (r + gap)). Example: r = 1 and gap = 0.1 give about 24.6 degrees, so about 8
         // nodes.
         int numOfNode = (int)(360 / (2 * Mathf.Acos(radius / (radius + distance)) * 180 / Mathf.PI) + 1);
-        // Integer division truncates, so the last arc can be wider than the rest.
-        float angleInterval = 360 / numOfNode;
+        // Float division, so the nodes are spread evenly around the circle.
+        float angleInterval = 360f / numOfNode;
         Vector2[] vectorsPos = new Vector2[numOfNode];
 
         Vector2 zeroPoint = new Vector2(radius, 0);

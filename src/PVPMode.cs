@@ -51,10 +51,9 @@ public class PVPMode : GameMode {
 					gameStage = GameModeStage.gameInProgress;
 				}
 			} else if (gameStage == GameModeStage.gameInProgress) {
-				// The check is for exactly zero, so a ticket that goes below zero never counts as
-				// out; with one human, one robot and no zombies, the first death to either side
-				// ends the round.
-				if ((ticketHuman == 0 && ticketRobot == 0) || (ticketHuman == 0 && ticketZombie == 0) || (ticketZombie == 0 && ticketRobot == 0)) {
+				// A faction is out at zero tickets or below; with one human, one robot and no
+				// zombies, the first death to either side ends the round.
+				if ((ticketHuman <= 0 && ticketRobot <= 0) || (ticketHuman <= 0 && ticketZombie <= 0) || (ticketZombie <= 0 && ticketRobot <= 0)) {
 					OnGameEnd.Invoke ();
 
 					gameStage = GameModeStage.gameEnded;
@@ -70,6 +69,9 @@ public class PVPMode : GameMode {
 	}
 
 	public void unfreezeAllCharacters() {
+		foreach (MovementNetworked movement in FindObjectsOfType<MovementNetworked> ()) {
+			movement.setFreeze (false);
+		}
 	}
 
 	public void addDeathListener () {
