@@ -9,45 +9,36 @@ using Object = UnityEngine.Object;
 
 public static class Session
 {
-	static World server;
-	static World[] clients;
+	public static World server;
+	public static World[] clients;
+
+	/// <summary>A dedicated server and one client world a faction; the clients join, take a name and their
+	/// faction, ready up and play once the countdown ends.</summary>
+	public static void Play(Action<string> report, params Faction[] factions)
+	{
+		World.Clear();
+		server = Game.Server();
+		string[] names = { "alice", "bob", "carol", "dave" };
+		clients = factions.Select((f, i) => Game.Client(names[i])).ToArray();
+		World.Step(5);
+		report?.Invoke("dedicated server started");
+		foreach (World c in clients) Join(c, "localhost");
+		World.Step(10);
+		for (int i = 0; i < clients.Length; i++) Choose(clients[i], names[i], factions[i]);
+		World.Step(5);
+		report?.Invoke("joined, named, factions chosen");
+		foreach (World c in clients) Press(c, "buttonReady");
+		World.Step(100);
+		report?.Invoke("all ready, counting down");
+		int players = factions.Count(f => f != Faction.Spectator);
+		Until(() => clients.All(c => c.Run(() => SceneManager.GetActiveScene().name == "PlayScene"
+			&& Object.FindObjectsOfType<PlayerGame>().Length == players)), 1000);
+		report?.Invoke("play scene loaded, players spawned");
+	}
 
 	public static void Main()
 	{
-		server = Game.Server();
-		clients = new[] { Game.Client("alice"), Game.Client("bob"), Game.Client("carol") };
-		World.Step(5);
-		State("dedicated server started");
-
-		string[] factions = { "Human", "Robot", "Zombie" };
-		for (int i = 0; i < clients.Length; i++)
-			clients[i].Run(() =>
-			{
-				Game.Find<InputField>("ServerIP").text = "localhost";
-				Game.Find<Button>("JoinButton").onClick.Invoke();
-			});
-		World.Step(10);
-		for (int i = 0; i < clients.Length; i++)
-		{
-			string name = clients[i].name, faction = factions[i];
-			clients[i].Run(() =>
-			{
-				PlayerLobby row = Object.FindObjectsOfType<PlayerLobby>().First(p => p.isLocalPlayer);
-				InputField field = row.Get<InputField>("nameField");
-				field.text = name;
-				field.onEndEdit.Invoke(name);
-				row.Get<Button>("button" + faction).onClick.Invoke();
-			});
-		}
-		World.Step(5);
-		State("joined, named, factions chosen");
-
-		foreach (World c in clients) c.Run(() => Object.FindObjectsOfType<PlayerLobby>().First(p => p.isLocalPlayer).Get<Button>("buttonReady").onClick.Invoke());
-		World.Step(100);
-		State("all ready, counting down");
-		Until(() => clients.All(c => c.Run(() => SceneManager.GetActiveScene().name) == "PlayScene" && c.Run(() => Object.FindObjectsOfType<PlayerGame>().Length == 3)), 1000);
-		State("play scene loaded, players spawned");
-
+		Play(State, Faction.Human, Faction.Robot, Faction.Zombie);
 		World alice = clients[0], bob = clients[1], carol = clients[2];
 		Hold(carol, KeyCode.D, 10);
 		State("zombie held in the freeze round");
@@ -92,12 +83,39 @@ public static class Session
 		State("server stopped");
 	}
 
-	static void Until(Func<bool> done, int frames)
+	/// <summary>Types the address into the client's field and presses Join.</summary>
+	public static void Join(World client, string address)
+	{
+		client.Run(() =>
+		{
+			Game.Find<InputField>("ServerIP").text = address;
+			Game.Find<Button>("JoinButton").onClick.Invoke();
+		});
+	}
+
+	/// <summary>The client's own lobby row.</summary>
+	public static PlayerLobby Row() { return Object.FindObjectsOfType<PlayerLobby>().FirstOrDefault(p => p.isLocalPlayer); }
+
+	public static void Choose(World client, string name, Faction faction)
+	{
+		client.Run(() =>
+		{
+			InputField field = Row().Get<InputField>("nameField");
+			field.text = name;
+			field.onEndEdit.Invoke(name);
+			Row().Get<Button>("button" + faction).onClick.Invoke();
+		});
+	}
+
+	/// <summary>Clicks a button of the client's own row.</summary>
+	public static void Press(World client, string button) { client.Run(() => Row().Get<Button>(button).onClick.Invoke()); }
+
+	public static void Until(Func<bool> done, int frames)
 	{
 		for (int i = 0; i < frames && !done(); i++) World.Step();
 	}
 
-	static void Hold(World w, KeyCode key, int frames)
+	public static void Hold(World w, KeyCode key, int frames)
 	{
 		w.Run(() => Input.SetKey(key, true));
 		World.Step(frames);
@@ -105,12 +123,12 @@ public static class Session
 	}
 
 	/// <summary>Moves the world's mouse over the object of that name.</summary>
-	static void Aim(World w, string target)
+	public static void Aim(World w, string target)
 	{
 		w.Run(() => Input.mousePosition = Camera.main.WorldToScreenPoint(GameObject(target).transform.position));
 	}
 
-	static GameObject GameObject(string name)
+	public static GameObject GameObject(string name)
 	{
 		return Object.FindObjectsOfType<Transform>().First(t => t.name == name).gameObject;
 	}
@@ -135,6 +153,8 @@ public static class Session
 		{
 			line += " | " + p.getFaction() + " at " + (Vector2)p.transform.position + " hp " + p.GetComponent<HealthNetworked>().Get<float>("health");
 			var inventory = p.GetComponent<InventoryEquipmentNetSync>();
+			InventoryNetworked hand = p.GetComponent<InventoryNetworked>();
+			if (hand != null) line += " holds " + (hand.Get<ItemBase>("currentItem") != null ? hand.Get<ItemBase>("currentItem").name : "-");
 			if (inventory != null) line += " slots " + string.Join(",", inventory.Get<System.Collections.Generic.List<GameObject>>("slots").Select(s => s != null ? s.name : "-"));
 		}
 		PVPMode mode = Object.FindObjectOfType<PVPMode>();
