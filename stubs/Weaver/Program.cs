@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's network code generator (UNet weaver); this is NOT the engine's tool.
+// Stand-in for the Unity engine's network code generator; this is NOT the engine's tool.
 // Rewrites [Command]/[ClientRpc] methods so that a call goes through NetworkBehaviour.SendCommandInternal /
 // SendRPCInternal(name, object[] args); the original body is moved to a new private method UserCode_<name>.
 // Usage: dotnet Weaver.dll <path-to-assembly>   (rewritten in place; running it again changes nothing)
