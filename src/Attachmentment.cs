@@ -16,13 +16,14 @@ public class Attachmentment : MonoBehaviour
     [Tooltip("Destroy when parent is null during play mode")]
     private bool DestroyOnParentNull = false;
 
-	void FixedUpdate () {
+    void FixedUpdate()
+    {
         privUpdateTransform();
         if(parent==null && DestroyOnParentNull)
         {
             Destroy(gameObject);
         }
-	}
+    }
 
     private void privUpdateTransform()
     {
