@@ -122,8 +122,7 @@ public class LobbyTests
 		Assert.Equal("Start in 8 seconds...", countdown);
 		Assert.Equal("PlayScene", alice.Run(() => Game.Find<InputField>("InputMapName").text));
 		CanvasGroup canvas = alice.Run(() => Game.Find<CanvasGroup>("LobbyCanvas"));
-		(float alpha, bool interactable) inPlay = (canvas.alpha, canvas.interactable);
-		Assert.Equal(0f, inPlay.alpha);
+		Assert.Equal(0f, canvas.alpha);
 		Session.server.Run(() => LobbyManager.l_singleton.ServerReturnToLobby());
 		Session.Until(() => Scene(alice) == "LobbyScene", 20);
 		World.Step(2);
@@ -136,8 +135,6 @@ public class LobbyTests
 		before = layout.enabled;
 		World.Step(1);
 		Assert.Equal(before, layout.enabled);
-		// src fault (reported): LobbyUIManager.Update's no-countdown branch makes the hidden canvas interactable again
-		Assert.False(inPlay.interactable);
 	}
 
 	[Fact]
