@@ -63,7 +63,7 @@ namespace UnityEngine
 			Random.Reseed(this, name.Aggregate(17, (h, c) => h * 31 + c));
 			Discover();
 			worlds.Add(this);
-			Run(() => LoadSceneNow(buildList[0]));
+			Run(() => LoadSceneNow(buildList[0], false));
 		}
 
 		/// <summary>Runs code inside this world (its objects, input, statics).</summary>
@@ -178,7 +178,7 @@ namespace UnityEngine
 			{
 				string scene = pendingScene;
 				pendingScene = null;
-				LoadSceneNow(scene);
+				LoadSceneNow(scene, true);
 			}
 			scroll = Vector2.zero;
 			frame++;
@@ -313,7 +313,7 @@ namespace UnityEngine
 			pendingScene = scene;
 		}
 
-		void LoadSceneNow(string scene)
+		void LoadSceneNow(string scene, bool loaded)
 		{
 			foreach (GameObject root in objects.Where(g => g.transform.parent == null && !g.keep
 				&& g.GetComponent<Networking.NetworkManager>() == null).ToArray())
@@ -328,8 +328,9 @@ namespace UnityEngine
 			foreach (Component c in built)
 				if (!c.destroyed && !c.awakened && c.gameObject.activeInHierarchy) Awake(c);
 			NetworkSceneLoaded();
-			foreach (MonoBehaviour b in Live<MonoBehaviour>().Where(b => b.awakened))
-				Call(b, "OnLevelWasLoaded", sceneIndex);
+			if (loaded)
+				foreach (MonoBehaviour b in Live<MonoBehaviour>().Where(b => b.awakened))
+					Call(b, "OnLevelWasLoaded", sceneIndex);
 		}
 
 		internal double Realtime()
