@@ -188,6 +188,10 @@ namespace UnityEngine
 		internal static bool Cross(Vector2 p1, Vector2 p2, Vector2 q1, Vector2 q2)
 		{
 			float Side(Vector2 a, Vector2 b, Vector2 c) { return (b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x); }
+			// on one line: they meet only where their extents overlap
+			if (Side(p1, p2, q1) == 0 && Side(p1, p2, q2) == 0)
+				return Mathf.Max(Mathf.Min(p1.x, p2.x), Mathf.Min(q1.x, q2.x)) <= Mathf.Min(Mathf.Max(p1.x, p2.x), Mathf.Max(q1.x, q2.x))
+					&& Mathf.Max(Mathf.Min(p1.y, p2.y), Mathf.Min(q1.y, q2.y)) <= Mathf.Min(Mathf.Max(p1.y, p2.y), Mathf.Max(q1.y, q2.y));
 			return Side(p1, p2, q1) * Side(p1, p2, q2) <= 0 && Side(q1, q2, p1) * Side(q1, q2, p2) <= 0;
 		}
 	}
