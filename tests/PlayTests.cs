@@ -122,7 +122,7 @@ public class PlayTests
 		mine.sendBuf_snapShot_i[(int)eSnapShot_int.ActiveSlot_Ammo] = 42;
 		int sent = mine.Get<int>("_numUpdateSent");
 		World.Step(50);
-		Assert.InRange(mine.Get<int>("_numUpdateSent") - sent, 8, 10);
+		Assert.InRange(mine.Get<int>("_numUpdateSent") - sent, 45, 50); // sendRatePerSecond 60: every 0.02 s frame
 		Assert.Equal(42, F<SnapShotNetSync>(server, "Human(Clone)").receiveBuf_snapShot_i[(int)eSnapShot_int.ActiveSlot_Ammo]);
 		// the server broadcasts its own buffers, not the player's
 		Assert.Equal(0, F<SnapShotNetSync>(bob, "Human(Clone)").receiveBuf_snapShot_i[(int)eSnapShot_int.ActiveSlot_Ammo]);
@@ -243,7 +243,9 @@ public class PlayTests
 		Assert.Empty(server.Run(() => Object.FindObjectsOfType<BulletNew>()));
 		World.Step(15);
 		BulletNew remote = server.Run(() => Object.FindObjectsOfType<BulletNew>().Single());
-		Assert.True(remote.hasAuthority && !local.hasAuthority);
+		BulletNew other = Session.clients[1].Run(() => Object.FindObjectsOfType<BulletNew>().Single());
+		Assert.True(remote.hasAuthority && !local.hasAuthority && !other.hasAuthority);
+		Assert.Equal(local.transform.eulerAngles.z, other.transform.eulerAngles.z, 3);
 		float spread = Mathf.DeltaAngle(F<GunNew>(alice, "GunNew Human").getAngle(), local.transform.eulerAngles.z);
 		Assert.InRange(System.Math.Abs(spread), 0.001f, 1);
 		Assert.Equal(local.transform.eulerAngles.z, remote.transform.eulerAngles.z, 3);
