@@ -314,7 +314,7 @@ public class PlayTests
 			Assert.Equal(receive[i], ui.Find(tables[i] + "/Receive").GetChild(row[i]).GetComponent<Text>().text);
 		}
 		bob.Run(() => { foreach (string s in new[] { "a", "b", "c", "d", "e" }) NetSyncTableDebugUI.printString(s); });
-		Assert.Equal(new[] { "b", "c", "d", "e" }, ui.Find("Console").Cast<Transform>().Select(l => l.GetComponent<Text>().text));
+		Assert.Equal(new[] { "b", "c", "d", "e" }, Enumerable.Range(0, 4).Select(l => ui.Find("Console").GetChild(l).GetComponent<Text>().text));
 	}
 
 	[Fact]

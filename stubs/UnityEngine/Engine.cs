@@ -25,7 +25,6 @@ namespace UnityEngine
 		{
 			World.current.lines.Add(new DrawnLine { start = start, end = end, color = color, duration = duration });
 		}
-		public static void DrawLine(Vector3 start, Vector3 end) { DrawLine(start, end, Color.white); }
 	}
 
 	public static class Gizmos
@@ -47,7 +46,6 @@ namespace UnityEngine
 		public static float time { get { return World.frames * deltaTime; } }
 		public static float deltaTime { get { return 0.02f; } }
 		public static float fixedDeltaTime { get { return 0.02f; } }
-		public static int frameCount { get { return World.frames; } }
 		/// <summary>Follows the simulated clock, and grows a little at each read as a real clock does.</summary>
 		public static float realtimeSinceStartup { get { return (float)World.current.Realtime(); } }
 	}
@@ -174,11 +172,8 @@ namespace UnityEngine
 				calls.Add(new Call { method = call, fixedArg = true, arg = argument });
 			}
 
-			public void RemoveAllListeners() { calls.Clear(); }
-			public int GetListenerCount() { return calls.Count; }
 
 			protected void Add(Delegate d) { calls.Add(new Call { method = d }); }
-			protected void Remove(Delegate d) { calls.RemoveAll(c => c.method.Equals(d)); }
 
 			protected void Fire(object[] args)
 			{
@@ -208,7 +203,6 @@ namespace UnityEngine
 		public class UnityEvent : UnityEventBase
 		{
 			public void AddListener(UnityAction call) { Add(call); }
-			public void RemoveListener(UnityAction call) { Remove(call); }
 			public void Invoke() { Fire(new object[0]); }
 		}
 
@@ -216,7 +210,6 @@ namespace UnityEngine
 		public class UnityEvent<T0> : UnityEventBase
 		{
 			public void AddListener(UnityAction<T0> call) { Add(call); }
-			public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 			public void Invoke(T0 arg0) { Fire(new object[] { arg0 }); }
 		}
 	}

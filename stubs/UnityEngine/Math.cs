@@ -13,13 +13,11 @@ public static class Mathf
 
     public static float Sin(float f) => MathF.Sin(f);
     public static float Cos(float f) => MathF.Cos(f);
-    public static float Tan(float f) => MathF.Tan(f);
     public static float Acos(float f) => MathF.Acos(f);
     public static float Asin(float f) => MathF.Asin(f);
     public static float Atan2(float y, float x) => MathF.Atan2(y, x);
     public static float Sqrt(float f) => MathF.Sqrt(f);
     public static float Abs(float f) => Math.Abs(f);
-    public static int Abs(int i) => Math.Abs(i);
     public static float Min(float a, float b) => a < b ? a : b;
     public static int Min(int a, int b) => a < b ? a : b;
     public static float Max(float a, float b) => a > b ? a : b;
@@ -28,7 +26,6 @@ public static class Mathf
     public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
     public static float Clamp01(float v) => Clamp(v, 0, 1);
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-    public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
     public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0, length);
     public static float DeltaAngle(float current, float target)
     {
@@ -36,14 +33,8 @@ public static class Mathf
         return d > 180 ? d - 360 : d;
     }
     public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
-    public static bool Approximately(float a, float b) =>
-        Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8);
     public static float Sign(float f) => f >= 0 ? 1 : -1;
     public static float Floor(float f) => MathF.Floor(f);
-    public static int FloorToInt(float f) => (int)Math.Floor(f);
-    public static int RoundToInt(float f) => (int)Math.Round(f);
-    public static float MoveTowards(float current, float target, float maxDelta) =>
-        Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
 
     internal static string Fmt(string f, params float[] v) =>
         "(" + string.Join(", ", Array.ConvertAll(v, a => a.ToString(f, CultureInfo.InvariantCulture))) + ")";
@@ -168,7 +159,6 @@ public struct Quaternion
         AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
     public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
-    public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
     public static Quaternion LookRotation(Vector3 forward, Vector3 up)
     {
         Vector3 f = forward.normalized;
@@ -184,11 +174,6 @@ public struct Quaternion
     }
 
     public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-    public static float Angle(Quaternion a, Quaternion b)
-    {
-        float d = Mathf.Min(Mathf.Abs(Dot(a, b)), 1);
-        return d > 0.999999f ? 0 : Mathf.Acos(d) * 2 * Mathf.Rad2Deg;
-    }
     public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
     {
         t = Mathf.Clamp01(t);
@@ -349,17 +334,12 @@ public struct Bounds
     Vector3 m_Center, m_Extents;
     public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
 
-    public Vector3 center { get => m_Center; set => m_Center = value; }
-    public Vector3 size { get => m_Extents * 2; set => m_Extents = value * 0.5f; }
-    public Vector3 extents { get => m_Extents; set => m_Extents = value; }
+    public Vector3 center => m_Center;
+    public Vector3 size => m_Extents * 2;
+    public Vector3 extents => m_Extents;
     public Vector3 min => m_Center - m_Extents;
     public Vector3 max => m_Center + m_Extents;
 
-    public bool Contains(Vector3 p)
-    {
-        Vector3 lo = min, hi = max;
-        return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
-    }
     public void Encapsulate(Vector3 p)
     {
         Vector3 lo = min, hi = max;
@@ -378,22 +358,6 @@ public struct LayerMask
     public int value { get => m_Mask; set => m_Mask = value; }
     public static implicit operator int(LayerMask m) => m.m_Mask;
     public static implicit operator LayerMask(int i) => new() { m_Mask = i };
-
-    static readonly string[] names =
-    {
-        "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
-        "Terrain", "Player", "Item", "Pickup", "Bullet"
-    };
-
-    public static int NameToLayer(string layerName) => layerName == null ? -1 : Array.IndexOf(names, layerName);
-    public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] ?? "" : "";
-    public static int GetMask(params string[] layerNames)
-    {
-        int mask = 0;
-        foreach (string n in layerNames ?? Array.Empty<string>())
-            if (NameToLayer(n) is int l && l >= 0) mask |= 1 << l;
-        return mask;
-    }
 
     public override string ToString() => m_Mask.ToString(CultureInfo.InvariantCulture);
 }

@@ -6,8 +6,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum ForceMode2D { Force, Impulse }
-
 	public class Rigidbody2D : Component
 	{
 		[SerializeField] float m_Mass = 1;
@@ -22,15 +20,9 @@ namespace UnityEngine
 		public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
 		public float rotation { get { return transform.eulerAngles.z; } set { transform.rotation = Quaternion.AngleAxis(value, Vector3.forward); } }
 
-		/// <summary>Changes the velocity by force / mass over one step (or by impulse / mass).</summary>
-		public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
-		{
-			velocity += force / mass * (mode == ForceMode2D.Force ? Time.fixedDeltaTime : 1);
-		}
-		public void AddRelativeForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
-		{
-			AddForce(transform.rotation * (Vector3)force, mode);
-		}
+		/// <summary>Changes the velocity by force / mass over one step.</summary>
+		public void AddForce(Vector2 force) { velocity += force / mass * Time.fixedDeltaTime; }
+		public void AddRelativeForce(Vector2 force) { AddForce(transform.rotation * (Vector3)force); }
 		public void MovePosition(Vector2 target) { movePosition = target; }
 		public void MoveRotation(float angle) { moveRotation = angle; }
 
@@ -50,7 +42,6 @@ namespace UnityEngine
 		public Collider2D collider { get; internal set; }
 		public Vector2 point { get; internal set; }
 		public float distance { get; internal set; }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
 	public abstract class Collider2D : Behaviour
