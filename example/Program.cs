@@ -66,6 +66,7 @@ public static class Session
 		for (int shot = 0; shot < 5 && bob.Run(() => SceneManager.GetActiveScene().name) == "PlayScene"; shot++)
 		{
 			Aim(alice, "Robot(Clone)");
+			World.Step();
 			Hold(alice, KeyCode.Mouse0, 1);
 			World.Step(20);
 			State("human fired");

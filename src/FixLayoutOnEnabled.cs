@@ -30,6 +30,10 @@ public class FixLayoutOnEnabled : MonoBehaviour
                 vertical.enabled = true;
             }
         }
+        else
+        {
+            vertical.enabled = true;
+        }
     }
 
     /// <summary>

@@ -56,7 +56,8 @@ public class LobbyUIManager : MonoBehaviour
 
 	private void Update()
 	{
-		if (MatchManagerNetworked.singleton != null)
+		// Outside the lobby scene the canvas stays hidden and locked
+		if (MatchManagerNetworked.singleton != null && SceneManager.GetActiveScene().name == LobbyManager.l_singleton.lobbyScene)
 		{
 			// Calculate required player to start the game
 			int numPlayerRequired = Mathf.Max(0, MatchManagerNetworked.singleton.minimumPlayersToStart - MatchManagerNetworked.singleton.numPlayersConnected);
@@ -69,9 +70,8 @@ public class LobbyUIManager : MonoBehaviour
 			{
 				textNumPlayerToStart.gameObject.SetActive(false);
 				textCountDown.gameObject.SetActive(true);
-				// The cast truncates, so 2.7 seconds shows as 2, and the text reads 0 during the
-				// last second.
-				textCountDown.text = "Start in " + (int)MatchManagerNetworked.singleton.lobbyCountDownRemain + " seconds...";
+				// Remaining seconds rounded up, so the last second reads 1
+				textCountDown.text = "Start in " + Mathf.CeilToInt(MatchManagerNetworked.singleton.lobbyCountDownRemain) + " seconds...";
 				
 				// player cannot change ui when countdown last few seconds
 				if (MatchManagerNetworked.singleton.lobbyCountDownRemain < LobbyManager.l_singleton.getCountDownLockDuration())

@@ -28,6 +28,9 @@ public class PlayerLobby : NetworkLobbyPlayer
 	private void Start()
 	{
 		LobbyUIManager.insertPlayer(this.gameObject);
+		// Hooks only run on later changes: show the values this row arrived with.
+		Hook_OnPlayerNameChanged(playerName);
+		Hook_OnFactionChanged(factionChoice);
 		// Rows that belong to other players are read-only on this client.
 		if(!isLocalPlayer)
 		{

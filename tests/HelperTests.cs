@@ -159,7 +159,7 @@ public class HelperTests
 		var seen = new List<bool>();
 		for (int i = 0; i < 10; i++) { World.Step(); seen.Add(v.enabled); }
 		Assert.Equal(new[] { false, true, false, true }, seen.Take(4));
-		Assert.Single(seen.Skip(7).Distinct());
+		Assert.Equal(new[] { true }, seen.Skip(7).Distinct());
 	}
 
 	[Fact]

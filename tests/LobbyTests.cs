@@ -95,6 +95,25 @@ public class LobbyTests
 	}
 
 	[Fact]
+	public void LateJoinerSeesNamesAndFactionsOfEarlierRows()
+	{
+		World[] w = Lobby(2);
+		Session.Choose(w[1], "alice", Faction.Human);
+		Session.Choose(w[2], "bob", Faction.Robot);
+		World.Step(5);
+		World carol = Game.Client("carol");
+		Session.Join(carol, "localhost");
+		World.Step(10);
+		carol.Run(() =>
+		{
+			PlayerLobby[] rows = Object.FindObjectsOfType<PlayerLobby>().Where(r => !r.isLocalPlayer).ToArray();
+			Assert.Equal(new[] { "alice", "bob" }, rows.Select(r => r.Get<InputField>("nameField").text).OrderBy(n => n));
+			Assert.All(rows, r => Assert.False(r.Get<Button>("button" + r.getFactionChoice()).interactable));
+			Assert.All(rows, r => Assert.True(r.Get<Button>("buttonSpectator").interactable));
+		});
+	}
+
+	[Fact]
 	public void OtherPlayersRowIsLocked()
 	{
 		World bob = Lobby(2)[2];
@@ -119,10 +138,11 @@ public class LobbyTests
 		}, Faction.Human, Faction.Robot);
 		World alice = Session.clients[0];
 		Assert.Equal("Needs 0 more player(s) to start...", needs);
-		Assert.Equal("Start in 8 seconds...", countdown);
+		Assert.Equal("Start in 9 seconds...", countdown);
 		Assert.Equal("PlayScene", alice.Run(() => Game.Find<InputField>("InputMapName").text));
 		CanvasGroup canvas = alice.Run(() => Game.Find<CanvasGroup>("LobbyCanvas"));
-		Assert.Equal(0f, canvas.alpha);
+		World.Step(5);
+		Assert.Equal((0f, false), (canvas.alpha, canvas.interactable));
 		Session.server.Run(() => LobbyManager.l_singleton.ServerReturnToLobby());
 		Session.Until(() => Scene(alice) == "LobbyScene", 20);
 		World.Step(2);
@@ -150,6 +170,20 @@ public class LobbyTests
 		Session.Until(() => Match(w[1]).lobbyCountDownRemain is > 0 and < 3, 100);
 		World.Step(1);
 		Assert.False(canvas.interactable);
+	}
+
+	[Fact]
+	public void CountdownTextShowsSecondsRoundedUp()
+	{
+		World[] w = Lobby(1);
+		string Shown(float remain)
+		{
+			w[0].Run(() => LobbyManager.l_singleton.countDownRemain = remain);
+			World.Step(3);
+			return w[1].Run(() => Game.Find<Text>("TextCountDown").text);
+		}
+		Assert.Equal("Start in 8 seconds...", Shown(7.5f));
+		Assert.Equal("Start in 1 seconds...", Shown(0.5f));
 	}
 
 	[Fact]

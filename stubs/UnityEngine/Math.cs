@@ -35,6 +35,7 @@ public static class Mathf
     public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
     public static float Sign(float f) => f >= 0 ? 1 : -1;
     public static float Floor(float f) => MathF.Floor(f);
+    public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
 
     internal static string Fmt(string f, params float[] v) =>
         "(" + string.Join(", ", Array.ConvertAll(v, a => a.ToString(f, CultureInfo.InvariantCulture))) + ")";
