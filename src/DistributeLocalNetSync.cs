@@ -24,6 +24,9 @@ public class DistributeLocalNetSync : NetworkBehaviour // NetworkLobbyPlayer: la
 	// Use this for initialization
 	void Start()
 	{
+		// only the server spawns
+		if (!NetworkServer.active) return;
+
 		// spawn server instance
 		GameObject go = Instantiate(prefabLocalNetView);
 		// This server copy takes no client authority; the per-client copies spawned in Update are

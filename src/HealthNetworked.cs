@@ -54,8 +54,8 @@ public class HealthNetworked : NetworkBehaviour
             // hook.
             health = maxHealth;
             playRevive();
-            // On a host the server is also a client, so playRevive runs twice there; it only sets
-            // flags and enables components, so repeating it is harmless.
+            // On a host the server is also a client; the RPC skips the server's copy, which has
+            // already revived.
             Rpc_playRevive();
             return;
         }
@@ -83,12 +83,14 @@ public class HealthNetworked : NetworkBehaviour
     [ClientRpc]
     private void Rpc_playDeath()
     {
+        if (isServer) return; // a host has already played it
         playDeath();
     }
 
     [ClientRpc]
     private void Rpc_playRevive()
     {
+        if (isServer) return; // a host has already played it
         playRevive();
     }
 

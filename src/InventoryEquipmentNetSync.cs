@@ -51,7 +51,7 @@ public class InventoryEquipmentNetSync : MonoBehaviour
         {
             netSync.sendBuf_snapShot_b[(int)eSnapShot_bool.Key_Use] = Input.GetKey(keyUse);
         }
-        else if (netSync.isServer)
+        if (netSync.isServer)
         {
             netSync.sendBuf_snapShot_b[(int)eSnapShot_bool.Key_Use] = 
                 netSync.receiveBuf_snapShot_b[(int)eSnapShot_bool.Key_Use];
@@ -86,7 +86,7 @@ public class InventoryEquipmentNetSync : MonoBehaviour
         {
             netSync.sendBuf_snapShot_b[(int)eSnapShot_bool.Key_Drop] = Input.GetKey(keyDrop);
         }
-        else if (netSync.isServer)
+        if (netSync.isServer)
         {
             netSync.sendBuf_snapShot_b[(int)eSnapShot_bool.Key_Drop] =
                 netSync.receiveBuf_snapShot_b[(int)eSnapShot_bool.Key_Drop];

@@ -163,11 +163,13 @@ public class InventoryNetworked : NetworkBehaviour
     [ClientRpc]
     private void Rpc_equip(GameObject itemObject)
     {
+        if (isServer) return; // a host has already equipped it
         equip(itemObject.GetComponent<ItemBase>());
     }
     [ClientRpc]
     private void Rpc_dequip(GameObject itemObject)
     {
+        if (isServer) return; // a host has already dropped it
         dequip(itemObject.GetComponent<ItemBase>());
     }
     private void equip(ItemBase item)

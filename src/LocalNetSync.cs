@@ -81,6 +81,8 @@ public class LocalNetSync : NetworkBehaviour
     [Command]
     private void Cmd_reportDamage(float damage, GameObject victim, GameObject attacker)
     {
+        // A client reports only the damage its own player deals
+        if (attacker == null || attacker.GetComponent<NetworkIdentity>().connectionToClient != connectionToClient) return;
         Sv_hitDamage(damage, victim, attacker);
     }
 

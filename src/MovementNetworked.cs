@@ -73,7 +73,7 @@ public class MovementNetworked : NetworkBehaviour
     }
 
     public void lookAt(Vector2 targetPos){
-        if(isLocalPlayer && freezeOrient){
+        if(freezeOrient){
             return;
         }
         dof = (targetPos - RB.position);
@@ -82,7 +82,7 @@ public class MovementNetworked : NetworkBehaviour
     }
 
     public void lookAtStep(Vector2 targetPos){
-        if (isLocalPlayer && freezeOrient)
+        if (freezeOrient)
         {
             return;
         }

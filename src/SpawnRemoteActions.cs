@@ -18,6 +18,8 @@ public class SpawnRemoteActions : NetworkBehaviour {
     private bool[] hasSpawnedHash;
 
     void  Start () {
+		/*only the server spawns*/
+		if(!NetworkServer.active) return;
 		/*first spawn my client*/
 		GameObject click = Instantiate(prefabLocalClient);
 		NetworkIdentity identity = click.GetComponent<NetworkIdentity>();

@@ -45,6 +45,9 @@ public class PlayTests
 		Assert.Equal(1, solo.Run(() => Object.FindObjectsOfType<LobbyManager>().Length));
 		Assert.Empty(solo.Run(() => Object.FindObjectsOfType<SpawnLobbyManager>()));
 		Assert.Single(solo.log, l => l.Contains("Lobby manager awake"));
+		// with no server, the per-client action spawners make nothing
+		Assert.DoesNotContain(solo.log, l => l.Contains("Error"));
+		Assert.Empty(solo.Run(() => Object.FindObjectsOfType<NetworkIdentity>().Where(n => n.name.EndsWith("(Clone)"))));
 	}
 
 	[Fact]
