@@ -15,15 +15,15 @@ public class ServerTimeNetSync : NetworkBehaviour
 	void Update () {
 		if (isLocalPlayer) {
 			//record local time
-			netSync.sendBuf_snapShot_f[3] = Time.realtimeSinceStartup;
+			netSync.sendBuf_snapShot_f[(int)eSnapShot_float.LocalPlayerTime] = Time.realtimeSinceStartup;
 		}
 
 		if (isServer) {
 			//record server time
-			netSync.sendBuf_snapShot_f[2] = Time.realtimeSinceStartup;
+			netSync.sendBuf_snapShot_f[(int)eSnapShot_float.ServerTime] = Time.realtimeSinceStartup;
 		}
 		else {
-			float incomingServerTime = netSync.receiveBuf_snapShot_f[2];
+			float incomingServerTime = netSync.receiveBuf_snapShot_f[(int)eSnapShot_float.ServerTime];
 
 			if (incomingServerTime != serverTime_snapShot_prev) {
 				//if local server time doesn't match the one received from the server, sync it to the one that we received
@@ -36,10 +36,10 @@ public class ServerTimeNetSync : NetworkBehaviour
 			_syncL_serverTime_predicted += Time.deltaTime;
 
 			//update the "to be sent buffer" with the predicted time
-			netSync.sendBuf_snapShot_f[1] = _syncL_serverTime_predicted;
+			netSync.sendBuf_snapShot_f[(int)eSnapShot_float.Time_ServerTimePredictedByClient] = _syncL_serverTime_predicted;
 			
 			//random calc latency
-			latency = (netSync.receiveBuf_snapShot_f[2] - netSync.receiveBuf_snapShot_f[1]) * 1000;
+			latency = (netSync.receiveBuf_snapShot_f[(int)eSnapShot_float.ServerTime] - netSync.receiveBuf_snapShot_f[(int)eSnapShot_float.Time_ServerTimePredictedByClient]) * 1000;
 		}
 		
 		

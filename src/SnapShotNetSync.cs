@@ -16,17 +16,17 @@ public class SnapShotNetSync : SnapShotBase
 	public GameObject[] receiveBuf_snapShot_go;
 
 	private void Awake() {
-		sendBuf_snapShot_b = new bool[10];
-		sendBuf_snapShot_i = new int[10];
-		sendBuf_snapShot_f = new float[13];
-		sendBuf_snapShot_go = new GameObject[7];
+		sendBuf_snapShot_b = new bool[(int)eSnapShot_bool.Custom_End];
+		sendBuf_snapShot_i = new int[(int)eSnapShot_int.Custom_End];
+		sendBuf_snapShot_f = new float[(int)eSnapShot_float.Custom_End];
+		sendBuf_snapShot_go = new GameObject[(int)eSnapShot_gameObject.Custom_End];
 		
-		receiveBuf_snapShot_b = new bool[10];
-		receiveBuf_snapShot_i = new int[10];
-		receiveBuf_snapShot_f = new float[13];
-		receiveBuf_snapShot_go = new GameObject[7];
+		receiveBuf_snapShot_b = new bool[(int)eSnapShot_bool.Custom_End];
+		receiveBuf_snapShot_i = new int[(int)eSnapShot_int.Custom_End];
+		receiveBuf_snapShot_f = new float[(int)eSnapShot_float.Custom_End];
+		receiveBuf_snapShot_go = new GameObject[(int)eSnapShot_gameObject.Custom_End];
 
-		receiveBuf_snapShot_b[7] = false;
+		receiveBuf_snapShot_b[(int)eSnapShot_bool.Shoot_Trigger] = false;
 	}
 
 	void Update() {
@@ -40,8 +40,8 @@ public class SnapShotNetSync : SnapShotBase
 
 		if (isServer) {
 			//update platform in snapshot
-			sendBuf_snapShot_b[1] = (Application.platform == RuntimePlatform.WebGLPlayer) ? true : false;
-			sendBuf_snapShot_b[2] = (Application.isBatchMode) ? true : false;
+			sendBuf_snapShot_b[(int)eSnapShot_bool.ServerWebGL] = (Application.platform == RuntimePlatform.WebGLPlayer) ? true : false;
+			sendBuf_snapShot_b[(int)eSnapShot_bool.ServerBatchMode] = (Application.isBatchMode) ? true : false;
 		}
 
 	}

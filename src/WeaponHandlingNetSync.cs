@@ -46,11 +46,11 @@ public class WeaponHandlingNetSync : MonoBehaviour
 		GameObject weapon = inventory.getActiveSlot();
 
 		//calculate "is new timestamp"
-		bool newServerUpdateAvailable = (prevServerBroadcastTime < netSync.receiveBuf_snapShot_f[2]) ;
-		prevServerBroadcastTime = netSync.receiveBuf_snapShot_f[2];
+		bool newServerUpdateAvailable = (prevServerBroadcastTime < netSync.receiveBuf_snapShot_f[(int)eSnapShot_float.ServerTime]) ;
+		prevServerBroadcastTime = netSync.receiveBuf_snapShot_f[(int)eSnapShot_float.ServerTime];
 
-		bool isLocalPlayerUpdate = (prevLocalPlayerTime < netSync.receiveBuf_snapShot_f[3]);
-		prevLocalPlayerTime = netSync.receiveBuf_snapShot_f[3];
+		bool isLocalPlayerUpdate = (prevLocalPlayerTime < netSync.receiveBuf_snapShot_f[(int)eSnapShot_float.LocalPlayerTime]);
+		prevLocalPlayerTime = netSync.receiveBuf_snapShot_f[(int)eSnapShot_float.LocalPlayerTime];
 
 		//start LOCAL AUTHORITY
 		//new weapon equipped, set GameOject
@@ -64,8 +64,8 @@ public class WeaponHandlingNetSync : MonoBehaviour
 		
 		//clear message -- only works if gun has fire rate processed
 		if (netSync.isLocalPlayer) {
-			if (netSync.getLastSendTime() > netSync.sendBuf_snapShot_f[12]) {
-				netSync.sendBuf_snapShot_b[7] = false;
+			if (netSync.getLastSendTime() > netSync.sendBuf_snapShot_f[(int)eSnapShot_float.Shoot_time]) {
+				netSync.sendBuf_snapShot_b[(int)eSnapShot_bool.Shoot_Trigger] = false;
 			}
 
 		}
@@ -82,15 +82,15 @@ public class WeaponHandlingNetSync : MonoBehaviour
 					if (gun.hasBullet() && gun.hasCoolDown() ) {
 						int seed = Random.Range(0, 1000) ;
 						
-						netSync.sendBuf_snapShot_b[7] = true;
-						netSync.sendBuf_snapShot_i[4] = seed;
-						netSync.sendBuf_snapShot_f[11] = gun.getAngle();
-						netSync.sendBuf_snapShot_f[9] = gun.getMuzzle().x;
-						netSync.sendBuf_snapShot_f[10] = gun.getMuzzle().y;
-						netSync.sendBuf_snapShot_f[12] = Time.realtimeSinceStartup;	
+						netSync.sendBuf_snapShot_b[(int)eSnapShot_bool.Shoot_Trigger] = true;
+						netSync.sendBuf_snapShot_i[(int)eSnapShot_int.Shoot_Seed] = seed;
+						netSync.sendBuf_snapShot_f[(int)eSnapShot_float.Shoot_Angle] = gun.getAngle();
+						netSync.sendBuf_snapShot_f[(int)eSnapShot_float.Shoot_Pos_X] = gun.getMuzzle().x;
+						netSync.sendBuf_snapShot_f[(int)eSnapShot_float.Shoot_Pos_Y] = gun.getMuzzle().y;
+						netSync.sendBuf_snapShot_f[(int)eSnapShot_float.Shoot_time] = Time.realtimeSinceStartup;	
 						
 						//may be invalid if throw weapon
-						netSync.sendBuf_snapShot_go[6] = weapon;
+						netSync.sendBuf_snapShot_go[(int)eSnapShot_gameObject.Shoot_Weapon] = weapon;
 						
 						//shoot on local player for responsiveness, cannot ignore message because of "clear message" function
 						Random.seed = seed;
@@ -104,22 +104,22 @@ public class WeaponHandlingNetSync : MonoBehaviour
 		
 		else { //everything else
 			//start REMOTE Variables
-			bool shoot = netSync.receiveBuf_snapShot_b[7];
-			int seed = netSync.receiveBuf_snapShot_i[4];
-			float gunAngle = netSync.receiveBuf_snapShot_f[11];
-			float muzzleX = netSync.receiveBuf_snapShot_f[9];
-			float muzzleY = netSync.receiveBuf_snapShot_f[10];
-			GameObject gunObject = netSync.receiveBuf_snapShot_go[6];
+			bool shoot = netSync.receiveBuf_snapShot_b[(int)eSnapShot_bool.Shoot_Trigger];
+			int seed = netSync.receiveBuf_snapShot_i[(int)eSnapShot_int.Shoot_Seed];
+			float gunAngle = netSync.receiveBuf_snapShot_f[(int)eSnapShot_float.Shoot_Angle];
+			float muzzleX = netSync.receiveBuf_snapShot_f[(int)eSnapShot_float.Shoot_Pos_X];
+			float muzzleY = netSync.receiveBuf_snapShot_f[(int)eSnapShot_float.Shoot_Pos_Y];
+			GameObject gunObject = netSync.receiveBuf_snapShot_go[(int)eSnapShot_gameObject.Shoot_Weapon];
 			//end REMOTE Variables
 			
 			//copy variables to SERVER (won't overwrite because server is authoritative)
 			if (netSync.isServer) {
-				netSync.sendBuf_snapShot_b[7] = shoot;
-				netSync.sendBuf_snapShot_i[4] = seed;
-				netSync.sendBuf_snapShot_f[11] = gunAngle;
-				netSync.sendBuf_snapShot_f[9] = muzzleX;
-				netSync.sendBuf_snapShot_f[10] = muzzleY;
-				netSync.sendBuf_snapShot_go[6] = gunObject;
+				netSync.sendBuf_snapShot_b[(int)eSnapShot_bool.Shoot_Trigger] = shoot;
+				netSync.sendBuf_snapShot_i[(int)eSnapShot_int.Shoot_Seed] = seed;
+				netSync.sendBuf_snapShot_f[(int)eSnapShot_float.Shoot_Angle] = gunAngle;
+				netSync.sendBuf_snapShot_f[(int)eSnapShot_float.Shoot_Pos_X] = muzzleX;
+				netSync.sendBuf_snapShot_f[(int)eSnapShot_float.Shoot_Pos_Y] = muzzleY;
+				netSync.sendBuf_snapShot_go[(int)eSnapShot_gameObject.Shoot_Weapon] = gunObject;
 			}			
 			
 			if (shoot) {			
@@ -127,7 +127,7 @@ public class WeaponHandlingNetSync : MonoBehaviour
 				Random.seed = seed;
 				gunObject.GetComponent<GunNew>().spawnBullet(new Vector2(muzzleX, muzzleY), gunAngle, netSync.isServer);					
 				
-				netSync.receiveBuf_snapShot_b[7] = false;
+				netSync.receiveBuf_snapShot_b[(int)eSnapShot_bool.Shoot_Trigger] = false;
 			}
 			
 		}
