@@ -77,8 +77,8 @@ public class MovementNetworked : NetworkBehaviour
             return;
         }
         dof = (targetPos - RB.position);
-        float radian = Vector2.SignedAngle(Vector2.right, dof);
-        RB.rotation = radian;
+        float angle = Vector2.SignedAngle(Vector2.right, dof);
+        RB.rotation = angle;
     }
 
     public void lookAtStep(Vector2 targetPos){
@@ -87,8 +87,8 @@ public class MovementNetworked : NetworkBehaviour
             return;
         }
         dof = (targetPos - RB.position);
-        float radian = Vector2.SignedAngle(Vector2.right, dof);
-        RB.rotation = Mathf.LerpAngle(RB.rotation, radian, orientStepRatio);
+        float angle = Vector2.SignedAngle(Vector2.right, dof);
+        RB.rotation = Mathf.LerpAngle(RB.rotation, angle, orientStepRatio);
     }
 
     public void setFreezeMovement(bool setFreeze)
