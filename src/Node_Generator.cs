@@ -95,8 +95,8 @@ public class Node_Generator : MonoBehaviour
         Vector2 max = boxCollider.bounds.max;
         Vector2 min = boxCollider.bounds.min;
 
-        // Corners are found by transforming local half size and then adding the position again;
-        // with a non-zero translation in the matrix the offset is counted twice.
+        // Corners are found by transforming local half size with w = 0, so only rotation and scale
+        // apply, and then adding the position.
         vectorsPos[0] = (Vector2)(matrix *
                                                         (Vector4)(new Vector2(boxCollider.size.x / 2, boxCollider.size.y / 2)))
                                                         + areaPosition;
