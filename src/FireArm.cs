@@ -64,7 +64,7 @@ public class FireArm : ItemObjBase
 			
 			Quaternion bulletFiringAngle = Quaternion.AngleAxis(shootDirection, Vector3.forward);
 			
-			GameObject spawnedBullet = Instantiate(bulletPrefab, shootPosition, bulletFiringAngle * spreadedAngle) as GameObject;
+			GameObject spawnedBullet = Instantiate(bulletPrefab, shootPosition, bulletFiringAngle * spreadedAngle);
 			
 			
 			BulletBase bullet = spawnedBullet.GetComponent<BulletBase>();

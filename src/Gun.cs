@@ -68,7 +68,7 @@ public class Gun : ItemBase
 			float angleOffset = randomAngle - accuracy / 2;
 			Quaternion spreadedAngle = Quaternion.AngleAxis(angleOffset, Vector3.forward);
 						
-			GameObject spawnedBullet = Instantiate(bulletPrefab, posMuzzle, rotGun * spreadedAngle) as GameObject;
+			GameObject spawnedBullet = Instantiate(bulletPrefab, posMuzzle, rotGun * spreadedAngle);
 
 			Bullet bullet = spawnedBullet.GetComponent<Bullet>();	
 			bullet.initializeBullet(bulletDamage, bulletSpeed, user.hasAuthority, user.getDamageMask(), user);

@@ -21,10 +21,10 @@ public class SpawnRemoteActions : NetworkBehaviour {
 		/*only the server spawns*/
 		if(!NetworkServer.active) return;
 		/*first spawn my client*/
-		GameObject click = Instantiate(prefabLocalClient);
-		NetworkIdentity identity = click.GetComponent<NetworkIdentity>();
+		GameObject localClient = Instantiate(prefabLocalClient);
+		NetworkIdentity identity = localClient.GetComponent<NetworkIdentity>();
 		identity.localPlayerAuthority = false;
-		NetworkServer.Spawn(click);
+		NetworkServer.Spawn(localClient);
 		
 		/*Now spawn player clients*/
 		
@@ -46,11 +46,10 @@ public class SpawnRemoteActions : NetworkBehaviour {
 			for( int numberPlayers = LobbyManager.l_singleton.lobbySlots.Length;i<numberPlayers;i++){
 				NetworkLobbyPlayer netLob = LobbyManager.l_singleton.lobbySlots[i];
 				if(netLob != null){
-				bool temp = hasSpawnedHash[i];
 					if(netLob.connectionToClient.isReady){
-						if(!temp){
-								GameObject click = Instantiate(prefabLocalClient);
-								NetworkServer.SpawnWithClientAuthority(click,netLob.connectionToClient);	
+						if(!hasSpawnedHash[i]){
+								GameObject localClient = Instantiate(prefabLocalClient);
+								NetworkServer.SpawnWithClientAuthority(localClient,netLob.connectionToClient);	
 								hasSpawnedHash[i] = true;
 						}
 					}else{
